@@ -30,7 +30,6 @@ namespace MobiServer
             this.serverControl = new global::MobiServer.TCPServer();            
             this.SuspendLayout();
             // serialPort1
-            this.serialPort1.DiscardNull = true;
             this.serialPort1.PortName = "COM4";
             // messageControl
             this.messageControl.Location = new System.Drawing.Point(328, 2);

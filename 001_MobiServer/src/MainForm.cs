@@ -27,6 +27,12 @@ namespace MobiServer
             // event Subscribe
             this.messageHandler += new MessageHandler(messageControl.OnMessageEvent);
 
+            // Serial link to the X10 controller
+            SerialManager serialManager = new SerialManager(serialPort1, messageControl);
+            serialManager.serialReadHandler += panelX10.OnSerialReadEvent;
+            panelX10.serialWriteHandler += serialManager.OnSerialWriteEvent;
+            serialManager.Open();
+
             // Variable Init
             this.panelX10Height = panelX10.Height;
         }
