@@ -129,6 +129,10 @@ namespace MobiServer.Tests
             {
                 form.Dispose();
             }
+            if (Directory.Exists(SettingDir))
+            {
+                Directory.Delete(SettingDir, true);
+            }
         }
     }
 
