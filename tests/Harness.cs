@@ -136,6 +136,18 @@ namespace MobiServer.Tests
         }
     }
 
+    /// <summary>A FormTest with the test as the controller on COM4.</summary>
+    public abstract class ControllerTest : FormTest
+    {
+        protected Controller controller = new Controller();
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            controller.Dispose();
+        }
+    }
+
     /// <summary>
     /// The test plays the X10 controller on a pseudo-terminal linked as COM4 in the working folder,
     /// where MainForm opens its port. Every byte received is kept; START_BIT gets Answer.

@@ -8,10 +8,8 @@ using Xunit;
 namespace MobiServer.Tests
 {
     /// <summary>Client messages as the server hands them to the X10 panel, and the module's own buttons.</summary>
-    public class PanelTests : FormTest
+    public class PanelTests : ControllerTest
     {
-        Controller controller = new Controller();
-
         void ClientSays(string line)
         {
             Panel.OnServerReadEvent(this, new ServerEventArgs(line.Split(',')));
@@ -126,12 +124,6 @@ namespace MobiServer.Tests
             ClientSays("X10,Attach,A,1,Lamp");
             Assert.Equal("Lamp:A1", a1.groupBox1.Text);
             Assert.True(Find<GroupBox>(a1, "groupBoxDim").Visible);
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            controller.Dispose();
         }
     }
 }

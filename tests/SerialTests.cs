@@ -5,10 +5,8 @@ using Xunit;
 namespace MobiServer.Tests
 {
     /// <summary>The serial link as MainForm joins it to the panel, with the test as the controller on COM4.</summary>
-    public class SerialTests : FormTest
+    public class SerialTests : ControllerTest
     {
-        Controller controller = new Controller();
-
         [Fact]
         public void OnClick_IsSentWithTheHandshake_AndTheReportEnablesThePanel()
         {
@@ -58,12 +56,6 @@ namespace MobiServer.Tests
             Assert.Equal(new byte[] { 0x02, 0x02 }, controller.Received);
             Assert.Contains(Messages, m => m.StartsWith("Error: ") && m.Contains("NAK"));
             Assert.Contains(Messages, m => m.StartsWith("Error: ") && m.Contains("no answer"));
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            controller.Dispose();
         }
     }
 }
