@@ -1,4 +1,5 @@
-using System;using System.Collections.Generic;using System.Text;using System.Data;using System.Collections;using System.Collections.Specialized;using System.Data.Common;
+using System;
+using System.Collections;
 namespace MobiServer.Devices.X10.Data
 {
 	/// <summary>
