@@ -17,8 +17,6 @@ namespace MobiServer.Devices.X10.Control
     /// </summary>
     public class Base : MobiServer.Devices.ControlBase
     {
-        protected const string SETTING_DIR = "setting";
-
         private System.ComponentModel.IContainer components = null;
         protected System.Windows.Forms.Button buttonDettach;
         private System.Windows.Forms.GroupBox groupBoxDim;
@@ -488,18 +486,14 @@ namespace MobiServer.Devices.X10.Control
         {
             // Type first, then house and unit with no separator, e.g. 'A', 3, "Lamp" gives
             // "Lamp:A3".
-            string label = string.Format("{2}:{0}{1}", houseCode, unitCode, deviceType);
-
-            return label;
+            return string.Format("{2}:{0}{1}", houseCode, unitCode, deviceType);
         }
         string GetFilename()
         {
             string dir = Application.StartupPath + @"\" + SETTING_DIR;
             // For example house 'A', unit 3, type "Lamp" gives setting\X10_A_3_Lamp.txt;
             // LoadX10All parses this same pattern back.
-            string filename = dir + @"\" + string.Format("X10_{0}_{1}_{2}.txt", houseCode, unitCode, deviceType);
-
-            return filename;
+            return dir + @"\" + string.Format("X10_{0}_{1}_{2}.txt", houseCode, unitCode, deviceType);
         }
 
 
@@ -546,7 +540,7 @@ namespace MobiServer.Devices.X10.Control
         /// File layout: line 1 enabled flag, line 2 On and Off checked tab-separated, line 3 bar
         /// value. LoadSetting reads exactly this order.
         /// </summary>
-        public void SaveSetting()
+        public override void SaveSetting()
         {
             StreamWriter writer = null;
             string filename = GetFilename();
@@ -573,7 +567,7 @@ namespace MobiServer.Devices.X10.Control
             }
 
         }
-        public void LoadSetting()
+        public override void LoadSetting()
         {
 
             StreamReader reader = null;
@@ -659,14 +653,10 @@ namespace MobiServer.Devices.X10.Control
         }
         bool CheckAddress(string[] args)
         {
-            bool flag = false;
-
             char houseCode = args[2].ToCharArray()[0];
             int unitCode = int.Parse(args[3]);
 
-            flag = CheckAddress(houseCode, unitCode);
-
-            return flag;
+            return CheckAddress(houseCode, unitCode);
         }
         public void SetDeviceType(string deviceType)
         {
