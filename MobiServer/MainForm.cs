@@ -72,29 +72,29 @@ namespace MobiServer
         public void PrintError(string m, params object[] args)
         {
             // String.Format throws if m references more arguments than args holds.
-            MessageEventArgs args2 = new MessageEventArgs(String.Format(m, args), States.Error);
+            MessageEventArgs evt = new MessageEventArgs(String.Format(m, args), States.Error);
             // With no subscriber the message is built and dropped.
             if (messageHandler != null)
             {
-                messageHandler.Invoke(this, args2);
+                messageHandler.Invoke(this, evt);
             }      
         }
 
         public void PrintMessage(string m, params object[] args)
         {
-            MessageEventArgs args2 = new MessageEventArgs(String.Format(m, args));
+            MessageEventArgs evt = new MessageEventArgs(String.Format(m, args));
             if (messageHandler != null)
             {
-                messageHandler.Invoke(this, args2);
+                messageHandler.Invoke(this, evt);
             }
         }
 
         public void PrintDebug(string m, params object[] args)
         {
-            MessageEventArgs args2 = new MessageEventArgs(String.Format(m, args), States.Debug);
+            MessageEventArgs evt = new MessageEventArgs(String.Format(m, args), States.Debug);
             if (messageHandler != null)
             {
-                messageHandler.Invoke(this, args2);
+                messageHandler.Invoke(this, evt);
             }
         }
     }
